@@ -1,0 +1,118 @@
+using UnityEngine;
+
+namespace CrazyMinnow.SALSA
+{
+	public class SalsaUtility
+	{
+        /// <summary>
+        /// Returns the specified Texture2D resource from the Unity resources folder.
+        /// </summary>
+        /// <param name="resourceName">Unity resource name.</param>
+        /// <returns>Texture2D</returns>
+        public static Texture2D LoadResource(string resourceName)
+        {
+            // Returns null when nothing by that name is under a Resources folder.
+            Texture2D texture = (Texture2D)Resources.Load(resourceName);
+            return texture;
+        } // end LoadResource
+
+        public enum BlendDirection
+        {
+            Increment,
+            Decrement
+        }
+        /// <summary>
+        /// Unused by the static helpers, which take the direction as a parameter.
+        /// </summary>
+        public BlendDirection blendType;
+
+        /// <summary>
+        /// Calculates the blend amount while respecting range of motion.
+        /// </summary>
+        /// <param name="currentVal">The current blendshape value.</param>
+        /// <param name="blendSpeed">Speed of the blend.</param>
+        /// <param name="rangeOfMotion">Range of motion.</param>
+        /// <param name="blendDirection">Type of blend to perform.</param>
+        /// <returns>Blended value.</returns>
+        public static float LerpRangeOfMotion(float currentVal, float blendSpeed, float rangeOfMotion, BlendDirection blendDirection)
+        {
+            float nextVal = currentVal;
+            float speed = blendSpeed;
+            float max = rangeOfMotion;
+            BlendDirection blendType = blendDirection;
+
+            // enforce 100% blendshape range
+            nextVal = ClampValue(nextVal, 100);
+
+            // if current value is greater than targeted rangeOfMotion, must prevent backwards 'bounce' by simply decreasing the value
+            if (nextVal > max) nextVal -= speed;
+            else
+            {
+                if (blendType == BlendDirection.Increment) nextVal += speed;
+                if (blendType == BlendDirection.Decrement) nextVal -= speed;
+                // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
+                nextVal = ClampValue(nextVal, max);
+            }
+            return nextVal;
+        } // end LerpRangeOfMotion
+
+        /// <summary>
+        /// Calculates the blend amount while respecting range of motion.
+        /// </summary>
+        public static float Lerp3DEyeTracking(float currentVal, float targetVal, float blendSpeed)
+        {
+            float nextVal = currentVal;
+            float speed = blendSpeed;
+            float max = targetVal;
+
+            // enforce 100% blendshape range
+            nextVal = ClampValue(nextVal, 100);
+            
+            // do the blend
+            if(targetVal > nextVal) nextVal += speed;
+            // Runs after the first if, so a step that passes the target is pulled straight back.
+            // Example: 5 toward 10 at speed 8 gives 13, then 5.
+            if (targetVal < nextVal) nextVal -= speed;
+
+            // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
+            nextVal = ClampValue(nextVal, max);
+            return nextVal;
+        } // end Lerp3DEyeTracking
+
+        /// <summary>
+        /// Calculates the blend amount while respecting range of motion.
+        /// </summary>
+        public static Vector3 Lerp2DEyeTracking(Vector3 currentPosition, Vector3 newPosition, float blendSpeed)
+        {
+            // blendSpeed 20 jumps straight to newPosition; above 20 the factor is clamped to 1.
+            return Vector3.Lerp(currentPosition, newPosition, blendSpeed/20);
+        } // end Lerp2DEyeTracking
+
+        /// <summary>
+        /// Enforces 0 - 100 ranges, and 0 - rangeOfMotion ranges.
+        /// </summary>
+        /// <param name="currentVal">The current blendshape value.</param>
+        /// <param name="rangeOfMotion">Range of motion.</param>
+        /// <returns>Clamped try value.</returns>
+        public static float ClampValue(float currentVal, float rangeOfMotion)
+        {
+            float nextVal = currentVal;
+            float max = rangeOfMotion;
+
+            // A negative max makes the result max itself, since Mathf.Clamp checks the lower bound
+            // first.
+            nextVal = Mathf.Clamp(nextVal, 0, max);
+            return nextVal;
+        } // end ClampValue
+
+        public static float ClampValueMinMax(float currentVal, float min, float max)
+        {
+            float nextVal = currentVal;
+            float lmin = min;
+            float lmax = max;
+
+            nextVal = Mathf.Clamp(nextVal, lmin, lmax);
+            return nextVal;
+        } // end ClampValueMinMax
+    }
+}
