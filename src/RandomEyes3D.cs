@@ -507,7 +507,7 @@ namespace CrazyMinnow.SALSA
                                             // The fade stops at zero, and reaching it is what
                                             // marks the shape off. isOn therefore flips only at
                                             // the ends of the range.
-                                            if (currentCustomShapeVal < 0)
+                                            if (currentCustomShapeVal <= 0)
                                             {
                                                 currentCustomShapeVal = 0;
                                                 customShapes[i].isOn = false;
@@ -558,7 +558,7 @@ namespace CrazyMinnow.SALSA
                                         if (currentCustomShapeVal > 0)
                                         {
                                             currentCustomShapeVal = currentCustomShapeVal - customShapes[i].blendSpeed;
-                                            if (currentCustomShapeVal < 0)
+                                            if (currentCustomShapeVal <= 0)
                                             {
                                                 currentCustomShapeVal = 0;
                                                 customShapes[i].isOn = false;
@@ -1769,17 +1769,17 @@ namespace CrazyMinnow.SALSA
                     {
                         for (int i = indexShapes.Count - 1; i >= 0; i--)
                         {
-                            if (i == salsa3D.saySmallIndex)
+                            if (indexShapes[i] == salsa3D.saySmallIndex)
                             {
-                                indexShapes.RemoveAt(indexShapes[i]);
+                                indexShapes.RemoveAt(i);
                             }
-                            if (i == salsa3D.sayMediumIndex)
+                            else if (indexShapes[i] == salsa3D.sayMediumIndex)
                             {
-                                indexShapes.RemoveAt(indexShapes[i]);
+                                indexShapes.RemoveAt(i);
                             }
-                            if (i == salsa3D.sayLargeIndex)
+                            else if (indexShapes[i] == salsa3D.sayLargeIndex)
                             {
-                                indexShapes.RemoveAt(indexShapes[i]);
+                                indexShapes.RemoveAt(i);
                             }
                         }
                     }
