@@ -11,10 +11,8 @@ namespace CrazyMinnow.SALSA.Tests
         public void Salsa3DOpensTheShapeChosenByLoudnessAndClosesItInSilence()
         {
             SkinnedMeshRenderer head = Head("Head", HeadShapes);
-            Salsa3D salsa = head.gameObject.AddComponent<Salsa3D>();
+            Salsa3D salsa = Mouth(head);
             salsa.audioClip = Clip(0.6f, 0.5f, 0.6f, 0.3f, 0.6f, 0.18f, 0.6f, 0f);
-            salsa.GetBlendShapes();
-            salsa.AutoLinkMouth();
 
             string[] says = { "Rest", "Small", "Medium", "Large" };
             for (int sayIndex = 3; sayIndex >= 0; sayIndex--)
@@ -66,12 +64,10 @@ namespace CrazyMinnow.SALSA.Tests
         public void PlaybackControlsDriveTheSourceAndRangeOfMotionCapsTheMouth()
         {
             SkinnedMeshRenderer head = Head("Head", HeadShapes);
-            Salsa3D salsa3D = head.gameObject.AddComponent<Salsa3D>();
+            Salsa3D salsa3D = Mouth(head);
             Salsa2D salsa2D = new GameObject("Mouth").AddComponent<Salsa2D>();
             AudioClip loud = Clip(3f, 0.5f);
             salsa3D.audioClip = loud;
-            salsa3D.GetBlendShapes();
-            salsa3D.AutoLinkMouth();
             salsa3D.SetRangeOfMotion(40f);
             salsa3D.SetRangeOfMotion(140f);
             salsa3D.SetRangeOfMotion(-1f);

@@ -113,13 +113,7 @@ namespace CrazyMinnow.SALSA.Tests
             eyes.SetTargetAffinity(true);
             eyes.SetAffinityPercentage(0.7f);
             eyes.SetLookTarget(target);
-            int tracking = 0;
-            for (int frame = 0; frame < 18000; frame++)
-            {
-                Run(1f / 60f);
-                tracking += eyes.lookTarget ? 1 : 0;
-            }
-            Assert.InRange(tracking / 18000f, 0.55f, 0.85f);
+            Assert.InRange(ShareOfFrames(18000, () => eyes.lookTarget), 0.55f, 0.85f);
         }
 
         [Fact]

@@ -127,13 +127,7 @@ namespace CrazyMinnow.SALSA.Tests
             eyes.SetTargetAffinity(true);
             eyes.SetAffinityPercentage(0.7f);
             eyes.SetLookTarget(target);
-            int tracking = 0;
-            for (int frame = 0; frame < 18000; frame++)
-            {
-                Run(1f / 60f);
-                tracking += eyes.lookTarget ? 1 : 0;
-            }
-            Assert.InRange(tracking / 18000f, 0.55f, 0.85f);
+            Assert.InRange(ShareOfFrames(18000, () => eyes.lookTarget), 0.55f, 0.85f);
         }
 
         [Fact]
@@ -153,9 +147,7 @@ namespace CrazyMinnow.SALSA.Tests
         public void CustomShapesAreListedDrivenAndTheirChangesBroadcast()
         {
             SkinnedMeshRenderer head = Head("Head", HeadShapes);
-            Salsa3D salsa = head.gameObject.AddComponent<Salsa3D>();
-            salsa.GetBlendShapes();
-            salsa.AutoLinkMouth();
+            Salsa3D salsa = Mouth(head);
             RandomEyes3D eyes = Eyes(head);
             eyes.AutoLinkCustomShapes(true, salsa);
             Assert.Equal(new[] { "browsUp", "smile", "None" }, eyes.dynamicCustomShapes);
@@ -236,9 +228,7 @@ namespace CrazyMinnow.SALSA.Tests
         public void CustomShapeListsLeaveOutEyeAndMouthShapesWhereverTheyStandAndEndWithNone()
         {
             SkinnedMeshRenderer head = Head("Head", "lookUp", "lookDown", "lookLeft", "lookRight", "blink", "saySmall", "sayMedium", "sayLarge", "browsUp", "smile");
-            Salsa3D salsa = head.gameObject.AddComponent<Salsa3D>();
-            salsa.GetBlendShapes();
-            salsa.AutoLinkMouth();
+            Salsa3D salsa = Mouth(head);
             RandomEyes3D eyes = Eyes(head);
 
             eyes.AutoLinkCustomShapes(true, salsa);

@@ -102,6 +102,31 @@ namespace CrazyMinnow.SALSA.Tests
             return part.AddComponent<SpriteRenderer>();
         }
 
+        /// <summary>
+        /// Runs the frames and gives the share of them after which the condition holds.
+        /// </summary>
+        protected static float ShareOfFrames(int frames, Func<bool> holds)
+        {
+            int count = 0;
+            for (int frame = 0; frame < frames; frame++)
+            {
+                SceneLoop.Frame(1f / 60f);
+                count += holds() ? 1 : 0;
+            }
+            return count / (float)frames;
+        }
+
+        /// <summary>
+        /// Salsa3D on the head with its mouth linked, as the inspector's buttons link it.
+        /// </summary>
+        protected static Salsa3D Mouth(SkinnedMeshRenderer head)
+        {
+            Salsa3D salsa = head.gameObject.AddComponent<Salsa3D>();
+            salsa.GetBlendShapes();
+            salsa.AutoLinkMouth();
+            return salsa;
+        }
+
         protected static T[] Received<T>(Listener listener)
         {
             return listener.received.OfType<T>().ToArray();

@@ -84,8 +84,11 @@ namespace UnityEngine
 
         public void Pause()
         {
-            paused = isPlaying;
-            isPlaying = false;
+            if (isPlaying)
+            {
+                paused = true;
+                isPlaying = false;
+            }
         }
 
         /// <summary>
