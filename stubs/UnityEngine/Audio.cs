@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         float[] data;
         int channels;
-        int frequency;
+        internal int frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -43,11 +43,6 @@ namespace UnityEngine
         internal int samples
         {
             get { return data.Length / channels; }
-        }
-
-        internal int sampleRate
-        {
-            get { return frequency; }
         }
 
         internal float Sample(int frame, int channel)
@@ -125,7 +120,7 @@ namespace UnityEngine
             float[] frame = new float[width];
             if (isPlaying && clip)
             {
-                int end = (int)(time * clip.sampleRate);
+                int end = (int)(time * clip.frequency);
                 for (int i = 0; i < width; i++)
                 {
                     int index = end - width + i;
