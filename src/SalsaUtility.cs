@@ -70,9 +70,7 @@ namespace CrazyMinnow.SALSA
             
             // do the blend
             if(targetVal > nextVal) nextVal += speed;
-            // Runs after the first if, so a step that passes the target is pulled straight back.
-            // Example: 5 toward 10 at speed 8 gives 13, then 5.
-            if (targetVal < nextVal) nextVal -= speed;
+            else if (targetVal < nextVal) nextVal -= speed;
 
             // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
             nextVal = ClampValue(nextVal, max);

@@ -101,8 +101,8 @@ namespace CrazyMinnow.SALSA.Tests
             Run(0.5f);
             Assert.Same(target, eyes.lookTarget);
             float[] look = Look(head);
-            Assert.InRange(look[0], 56.57f - eyes.blendSpeed, 56.57f);
-            Assert.InRange(look[2], 42.43f - eyes.blendSpeed, 42.43f);
+            Assert.Equal(56.57f, look[0], 2);
+            Assert.Equal(42.43f, look[2], 2);
             Assert.Equal((0f, 0f), (look[1], look[3]));
 
             target.transform.position = new Vector3(0f, 1f, -1f);
