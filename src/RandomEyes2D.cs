@@ -126,7 +126,7 @@ namespace CrazyMinnow.SALSA
 			#endregion
 
 			// The largest eye by local scale magnitude is the reference for proportional movement.
-			// largestEyeIndex stays 0 unless a strictly larger eye is found.
+			// The first eye present is the reference unless a strictly larger eye is found.
 			if (eyes != null)
 			{
 				// Identify eye considered "largest"
@@ -136,10 +136,10 @@ namespace CrazyMinnow.SALSA
 				}
 				for (int index = 0; index < eyes.Length; index++)
 				{
-					if (largestEye != null && eyes[index] != null)
+					if (eyes[index] != null)
 					{
 						Vector3 largest = eyes[index].transform.localScale;
-						if (largest.magnitude > largestEye.transform.localScale.magnitude)
+						if (largestEye == null || largest.magnitude > largestEye.transform.localScale.magnitude)
 						{
 							largestEye = eyes[index]; // index scale currently biggest eye
 							largestEyeIndex = index;  // assign index as the biggest eye
@@ -151,8 +151,8 @@ namespace CrazyMinnow.SALSA
 			// target-look initialization
 			lookTargetPrev = lookTarget;
 			targetAffinityPrev = targetAffinity;
-			// The first affinity check runs immediately; the delay passed in is used between later
-			// checks.
+			// The first affinity check runs immediately; the delay passed in is used until the
+			// second, and each check rolls a new one.
 			targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
 			StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
 
@@ -169,7 +169,8 @@ namespace CrazyMinnow.SALSA
 			// started again on enable. The timers are reset so blinking and looking resume from
 			// now.
 			targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
-			StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
+			// Start launches the first loop; this one only follows a later enable.
+			if (randomEyes2DGizmos != null) StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
 
 			blinkTimer = Time.time;
 			randomTimer = Time.time;
@@ -216,6 +217,7 @@ namespace CrazyMinnow.SALSA
 			{
 				for (int index = 0; index < eyes.Length; index++)
 				{
+					if (eyes[index] == null) continue;
 					// Scaling applies only to eyes smaller than the largest one; equal or larger
 					// eyes use the full range.
 					if (index != largestEyeIndex && moveProportional)
@@ -285,8 +287,9 @@ namespace CrazyMinnow.SALSA
 								{
 									// currentLookPos is shared by all eyes and recomputed per eye,
 									// so this compares the eye with the target of the previous eye
-									// processed. That eye is then moved toward its own target.
-									if (eyes[index].transform.localPosition != currentLookPos)
+									// processed. That eye is then moved toward its own target, and
+									// always while a new look is not yet reached.
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -322,7 +325,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -353,7 +356,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -385,7 +388,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -454,7 +457,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -488,7 +491,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -522,7 +525,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -553,7 +556,7 @@ namespace CrazyMinnow.SALSA
 							{
 								if (eyes[index] != null)
 								{
-									if (eyes[index].transform.localPosition != currentLookPos)
+									if (broadcastNeeded || eyes[index].transform.localPosition != currentLookPos)
 									{
 										if (index != largestEyeIndex && moveProportional)
 										{
@@ -642,6 +645,7 @@ namespace CrazyMinnow.SALSA
 				yield return new WaitForSeconds(updateDelay);
 
 				targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
+				updateDelay = targetAffinityTimer;
 			}
 		}
 
@@ -853,6 +857,7 @@ namespace CrazyMinnow.SALSA
 		public void SetBlink(bool status)
 		{
 			blink = status;
+			blinkTimer = Time.time;
 		}
 
 		public void SetBlinkDuration(float duration)

@@ -163,9 +163,8 @@ namespace CrazyMinnow.SALSA
         {
             instance = this;    // singleton
             lookTargetPrev = lookTarget;    // look target history tracking
-            // The affinity check interval is rolled once per coroutine start, 1 to 5 seconds, and
-            // passed by value. Later values of targetAffinityTimer do not change that loop's
-            // delay.
+            // The first affinity check interval is rolled here, 1 to 5 seconds; the loop rolls a
+            // new one after each check.
             targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
             StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
 
@@ -210,7 +209,8 @@ namespace CrazyMinnow.SALSA
         void OnEnable()
         {
             targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
-            StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
+            // Start launches the first affinity loop; this one only follows a later enable.
+            if (prevIsOn != null) StartCoroutine(TargetAffinityUpdate(targetAffinityTimer));
 
             blinkTimer = Time.time;     // reset timer for idle blinking
             randomTimer = Time.time;    // reset timer for idle looking
@@ -322,7 +322,7 @@ namespace CrazyMinnow.SALSA
                 lookAmount.blink = currentCloseAmount;
 
                 //// eye tracking
-                if (lookTargetInternal)
+                if (lookTargetInternal && eyePosition != null)
                 {
                     // Converts the target into the eye marker's local space and normalises it, so
                     // each component lies in -1..1. A positive z means the target is in front of
@@ -951,7 +951,7 @@ namespace CrazyMinnow.SALSA
                     // checks keep the target and the rest drop it.
                     if (Random.value <= targetAffinityPercentage)
                     {
-                        if (lookTargetInternal)
+                        if (lookTargetInternal && eyePosition != null)
                         {
                             lookDirection = eyePosition.transform.InverseTransformPoint(lookTargetInternal.transform.position).normalized;
                             if (trackBehind)
@@ -982,6 +982,7 @@ namespace CrazyMinnow.SALSA
 
                 yield return new WaitForSeconds(updateDelay);
                 targetAffinityTimer = Random.Range(targetAffinityTimerRange.x, targetAffinityTimerRange.y);
+                updateDelay = targetAffinityTimer;
             }
         }
 
@@ -1296,6 +1297,7 @@ namespace CrazyMinnow.SALSA
         public void SetBlink(bool status)
         {
             blink = status;
+            blinkTimer = Time.time;     // restart the blink schedule from now
         }
 
         /// <summary>
@@ -1742,19 +1744,19 @@ namespace CrazyMinnow.SALSA
                             {
                                 indexShapes.RemoveAt(indexShapes[i]);
                             }
-                            if (i == lookDownIndex)
+                            else if (i == lookDownIndex)
                             {
                                 indexShapes.RemoveAt(indexShapes[i]);
                             }
-                            if (i == lookLeftIndex)
+                            else if (i == lookLeftIndex)
                             {
                                 indexShapes.RemoveAt(indexShapes[i]);
                             }
-                            if (i == lookRightIndex)
+                            else if (i == lookRightIndex)
                             {
                                 indexShapes.RemoveAt(indexShapes[i]);
                             }
-                            if (i == blinkIndex)
+                            else if (i == blinkIndex)
                             {
                                 indexShapes.RemoveAt(indexShapes[i]);
                             }

@@ -170,8 +170,9 @@ namespace CrazyMinnow.SALSA
                 }
                 else
                 {
+                    // Only a slow-down left by debug is undone; a game's own time scale stays.
+                    if (slowTime != 1f) Time.timeScale = 1f;
                     slowTime = 1f;
-                    Time.timeScale = 1f;
                     audioSrc.pitch = 1f;
                 }
             } // end if else
@@ -181,10 +182,10 @@ namespace CrazyMinnow.SALSA
         {
             // wrap data into class for SendMessage dispatch
             SalsaStatus data = new SalsaStatus();
-            data.instance = instance;
+            data.instance = this;
             data.talkerName = name;
             data.isTalking = isTalking;
-            data.clipName = audioClip.name;
+            if (audioSrc && audioSrc.clip) data.clipName = audioSrc.clip.name;
 
             // if broadcast is enabled, notify listeners
             if (broadcastReceivers.Length > 0)

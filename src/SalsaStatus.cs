@@ -9,7 +9,7 @@ namespace CrazyMinnow.SALSA
     public class SalsaStatus
     {
         /// <summary>
-        /// Set by the talker to its static instance, the last one awakened.
+        /// Set by the talker to itself.
         /// </summary>
         public Object instance { get; set; }
         public string talkerName { get; set; }

@@ -63,14 +63,14 @@ namespace CrazyMinnow.SALSA
         {
             float nextVal = currentVal;
             float speed = blendSpeed;
-            float max = targetVal;
+            float max = currentVal > targetVal ? currentVal : targetVal;
 
             // enforce 100% blendshape range
             nextVal = ClampValue(nextVal, 100);
             
-            // do the blend
+            // do the blend, a step down stopping at the target
             if(targetVal > nextVal) nextVal += speed;
-            else if (targetVal < nextVal) nextVal -= speed;
+            else if (targetVal < nextVal) nextVal = ClampValueMinMax(nextVal - speed, targetVal, 100);
 
             // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
             nextVal = ClampValue(nextVal, max);

@@ -47,7 +47,11 @@ namespace CrazyMinnow.SALSA.Tests
             child.transform.parent = receiver.transform;
             Salsa3D salsa3D = new GameObject("Talker3D").AddComponent<Salsa3D>();
             Salsa2D salsa2D = new GameObject("Talker2D").AddComponent<Salsa2D>();
-            salsa3D.audioClip = salsa2D.audioClip = Clip(0.3f, 0.5f);
+            new GameObject("Quiet3D").AddComponent<Salsa3D>();
+            new GameObject("Quiet2D").AddComponent<Salsa2D>();
+            salsa2D.audioClip = Clip(0.3f, 0.5f);
+            salsa3D.GetComponent<AudioSource>().clip = salsa2D.audioClip;
+            salsa3D.GetComponent<AudioSource>().Play();
             salsa3D.broadcast = salsa2D.broadcast = true;
             salsa3D.broadcastReceivers = salsa2D.broadcastReceivers = new[] { receiver.gameObject };
             salsa2D.propagateToChildren = true;
@@ -57,6 +61,7 @@ namespace CrazyMinnow.SALSA.Tests
             SalsaStatus[] direct = Received<SalsaStatus>(receiver);
             Assert.Equal(new[] { "Talker3D True", "Talker2D True", "Talker3D False", "Talker2D False" }, direct.Select(status => status.talkerName + " " + status.isTalking));
             Assert.All(direct, status => Assert.Equal("tone", status.clipName));
+            Assert.Equal(new Object[] { salsa3D, salsa2D, salsa3D, salsa2D }, direct.Select(status => status.instance));
             Assert.Equal(new[] { "Talker2D True", "Talker2D False" }, Received<SalsaStatus>(child).Select(status => status.talkerName + " " + status.isTalking));
         }
 
@@ -130,6 +135,9 @@ namespace CrazyMinnow.SALSA.Tests
             Run(1f / 60f);
             Assert.Equal((1f, 1f, 1f), (Time.timeScale, salsa3D.slowTime, salsa2D.GetComponent<AudioSource>().pitch));
             Assert.Empty(Gizmos.draws);
+            Time.timeScale = 0.5f;
+            Run(1f / 60f);
+            Assert.Equal(0.5f, Time.timeScale);
         }
 
         [Fact]

@@ -59,6 +59,17 @@ namespace CrazyMinnow.SALSA.Tests
             Assert.Equal(new Vector3(-1.2f, 0.2f, 0f), bigEye.transform.localPosition);
             Assert.Equal(new Vector3(0.9f, 0.1f, 0f), smallEye.transform.localPosition);
             Assert.Equal(RandomEyesLook.Position.UpRight, Received<RandomEyesLookStatus>(listener).Last().lookPosition);
+
+            RandomEyes2D oneEyed = new GameObject("OneEyed").AddComponent<RandomEyes2D>();
+            SpriteRenderer eye = Part(oneEyed.gameObject, "Eye", 0f, 1f);
+            oneEyed.eyes = new[] { eye };
+            oneEyed.rangeOfMotion = 0.2f;
+            oneEyed.randomEyes = oneEyed.blink = false;
+            oneEyed.Look(RandomEyesLook.Position.UpRight);
+            Run(0.5f);
+            oneEyed.Look(RandomEyesLook.Position.Up);
+            Run(0.5f);
+            Assert.Equal(new Vector3(0f, 0.2f, 0f), eye.transform.localPosition);
         }
 
         [Fact]
@@ -93,6 +104,7 @@ namespace CrazyMinnow.SALSA.Tests
         {
             GameObject target = new GameObject("Target");
             target.transform.position = new Vector3(10f, 0f, 0f);
+            eyes.eyes = new[] { null, bigEye, smallEye };
 
             eyes.SetLookTarget(target);
             Run(0.5f);

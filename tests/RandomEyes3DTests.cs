@@ -97,7 +97,12 @@ namespace CrazyMinnow.SALSA.Tests
             GameObject target = new GameObject("Target");
             target.transform.position = new Vector3(-0.6f, 1.8f, 1f);
 
+            GameObject marker = eyes.eyePosition;
+            eyes.eyePosition = null;
             eyes.SetLookTarget(target);
+            Run(0.1f);
+            Assert.Equal(new float[4], Look(head));
+            eyes.eyePosition = marker;
             Run(0.5f);
             Assert.Same(target, eyes.lookTarget);
             float[] look = Look(head);
@@ -127,7 +132,20 @@ namespace CrazyMinnow.SALSA.Tests
             eyes.SetTargetAffinity(true);
             eyes.SetAffinityPercentage(0.7f);
             eyes.SetLookTarget(target);
-            Assert.InRange(ShareOfFrames(18000, () => eyes.lookTarget), 0.55f, 0.85f);
+            GameObject held = target;
+            float changedAt = -10f;
+            float shortestGap = float.MaxValue;
+            Assert.InRange(ShareOfFrames(18000, () =>
+            {
+                if (eyes.lookTarget != held)
+                {
+                    shortestGap = System.Math.Min(shortestGap, Time.time - changedAt);
+                    changedAt = Time.time;
+                    held = eyes.lookTarget;
+                }
+                return eyes.lookTarget;
+            }), 0.55f, 0.85f);
+            Assert.True(shortestGap > 0.99f);
         }
 
         [Fact]
@@ -238,6 +256,10 @@ namespace CrazyMinnow.SALSA.Tests
             eyes.AutoLinkCustomShapes(false, null);
             Assert.Equal(11, eyes.dynamicCustomShapes.Length);
             Assert.Equal("None", eyes.dynamicCustomShapes[10]);
+
+            RandomEyes3D upDownOnly = Eyes(Head("UpDownOnly", "smile", "lookUp", "lookDown", "frown", "wink"));
+            upDownOnly.AutoLinkCustomShapes(true, null);
+            Assert.Equal(new[] { "frown", "wink", "None" }, upDownOnly.dynamicCustomShapes);
 
             eyes.customShapes = null;
             Assert.Equal(0, eyes.RebuildCurrentCustomShapeList());

@@ -34,7 +34,8 @@ namespace CrazyMinnow.SALSA.Tests
             Assert.Equal(100f, SalsaUtility.LerpRangeOfMotion(150f, 10f, 100f, SalsaUtility.BlendDirection.Increment));
 
             Assert.Equal(10f, SalsaUtility.Lerp3DEyeTracking(0f, 35f, 10f));
-            Assert.Equal(30f, SalsaUtility.Lerp3DEyeTracking(50f, 30f, 10f));
+            Assert.Equal(40f, SalsaUtility.Lerp3DEyeTracking(50f, 30f, 10f));
+            Assert.Equal(30f, SalsaUtility.Lerp3DEyeTracking(35f, 30f, 10f));
             Assert.Equal(10f, SalsaUtility.Lerp3DEyeTracking(5f, 10f, 8f));
 
             Assert.Equal(new Vector3(1f, 2f, 0f), SalsaUtility.Lerp2DEyeTracking(new Vector3(0f, 0f, 0f), new Vector3(2f, 4f, 0f), 10f));
