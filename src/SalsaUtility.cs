@@ -12,8 +12,7 @@ namespace CrazyMinnow.SALSA
         public static Texture2D LoadResource(string resourceName)
         {
             // Returns null when nothing by that name is under a Resources folder.
-            Texture2D texture = (Texture2D)Resources.Load(resourceName);
-            return texture;
+            return (Texture2D)Resources.Load(resourceName);
         } // end LoadResource
 
         public enum BlendDirection
@@ -37,21 +36,18 @@ namespace CrazyMinnow.SALSA
         public static float LerpRangeOfMotion(float currentVal, float blendSpeed, float rangeOfMotion, BlendDirection blendDirection)
         {
             float nextVal = currentVal;
-            float speed = blendSpeed;
-            float max = rangeOfMotion;
-            BlendDirection blendType = blendDirection;
 
             // enforce 100% blendshape range
             nextVal = ClampValue(nextVal, 100);
 
             // if current value is greater than targeted rangeOfMotion, must prevent backwards 'bounce' by simply decreasing the value
-            if (nextVal > max) nextVal -= speed;
+            if (nextVal > rangeOfMotion) nextVal -= blendSpeed;
             else
             {
-                if (blendType == BlendDirection.Increment) nextVal += speed;
-                if (blendType == BlendDirection.Decrement) nextVal -= speed;
+                if (blendDirection == BlendDirection.Increment) nextVal += blendSpeed;
+                if (blendDirection == BlendDirection.Decrement) nextVal -= blendSpeed;
                 // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
-                nextVal = ClampValue(nextVal, max);
+                nextVal = ClampValue(nextVal, rangeOfMotion);
             }
             return nextVal;
         } // end LerpRangeOfMotion
@@ -62,15 +58,14 @@ namespace CrazyMinnow.SALSA
         public static float Lerp3DEyeTracking(float currentVal, float targetVal, float blendSpeed)
         {
             float nextVal = currentVal;
-            float speed = blendSpeed;
             float max = currentVal > targetVal ? currentVal : targetVal;
 
             // enforce 100% blendshape range
             nextVal = ClampValue(nextVal, 100);
             
             // do the blend, a step down stopping at the target
-            if(targetVal > nextVal) nextVal += speed;
-            else if (targetVal < nextVal) nextVal = ClampValueMinMax(nextVal - speed, targetVal, 100);
+            if(targetVal > nextVal) nextVal += blendSpeed;
+            else if (targetVal < nextVal) nextVal = ClampValueMinMax(nextVal - blendSpeed, targetVal, 100);
 
             // still enforce range within ranges: 0 - 100 and 0 - rangeOfMotion
             nextVal = ClampValue(nextVal, max);
@@ -94,23 +89,14 @@ namespace CrazyMinnow.SALSA
         /// <returns>Clamped try value.</returns>
         public static float ClampValue(float currentVal, float rangeOfMotion)
         {
-            float nextVal = currentVal;
-            float max = rangeOfMotion;
-
-            // A negative max makes the result max itself, since Mathf.Clamp checks the lower bound
-            // first.
-            nextVal = Mathf.Clamp(nextVal, 0, max);
-            return nextVal;
+            // With a negative rangeOfMotion, a currentVal of 0 or more gives rangeOfMotion itself,
+            // since Mathf.Clamp checks the lower bound first.
+            return Mathf.Clamp(currentVal, 0, rangeOfMotion);
         } // end ClampValue
 
         public static float ClampValueMinMax(float currentVal, float min, float max)
         {
-            float nextVal = currentVal;
-            float lmin = min;
-            float lmax = max;
-
-            nextVal = Mathf.Clamp(nextVal, lmin, lmax);
-            return nextVal;
+            return Mathf.Clamp(currentVal, min, max);
         } // end ClampValueMinMax
     }
 }
