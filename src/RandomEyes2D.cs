@@ -138,8 +138,8 @@ namespace CrazyMinnow.SALSA
 				{
 					if (eyes[index] != null)
 					{
-						Vector3 largest = eyes[index].transform.localScale;
-						if (largestEye == null || largest.magnitude > largestEye.transform.localScale.magnitude)
+						Vector3 eyeScale = eyes[index].transform.localScale;
+						if (largestEye == null || eyeScale.magnitude > largestEye.transform.localScale.magnitude)
 						{
 							largestEye = eyes[index]; // index scale currently biggest eye
 							largestEyeIndex = index;  // assign index as the biggest eye
@@ -747,10 +747,10 @@ namespace CrazyMinnow.SALSA
 					characterLayer = order;
 					// Applies to this object's own SpriteRenderer, which can differ from the
 					// character field.
-					SpriteRenderer someCharacter = GetComponent<SpriteRenderer>();
-					if (someCharacter)
+					SpriteRenderer characterRenderer = GetComponent<SpriteRenderer>();
+					if (characterRenderer)
 					{
-						someCharacter.sortingOrder = order;
+						characterRenderer.sortingOrder = order;
 					}
 					break;
 				case SpriteRend.Eyes:
@@ -764,10 +764,10 @@ namespace CrazyMinnow.SALSA
 							eyeLayer = order;
 							if (eyes[j] != null)
 							{
-								SpriteRenderer item2 = eyes[j].GetComponent<SpriteRenderer>();
-								if (item2)
+								SpriteRenderer eyeRenderer = eyes[j].GetComponent<SpriteRenderer>();
+								if (eyeRenderer)
 								{
-									item2.sortingOrder = order;
+									eyeRenderer.sortingOrder = order;
 								}
 							}
 						}
@@ -779,10 +779,10 @@ namespace CrazyMinnow.SALSA
 						eyeLidLayer = order;
 						if (eyeLids[index] != null)
 						{
-							SpriteRenderer item3 = eyeLids[index].GetComponent<SpriteRenderer>();
-							if (item3)
+							SpriteRenderer eyeLidRenderer = eyeLids[index].GetComponent<SpriteRenderer>();
+							if (eyeLidRenderer)
 							{
-								item3.sortingOrder = order;
+								eyeLidRenderer.sortingOrder = order;
 							}
 						}
 					}

@@ -1828,10 +1828,10 @@ namespace CrazyMinnow.SALSA
         /// <summary>
         /// Utility method meant for internal use.
         /// </summary>
-        /// <returns>ranInt</returns>
+        /// <returns>The index of the "None" slot.</returns>
         public int RebuildCurrentCustomShapeList()
         {
-            int ranInt = 0;
+            int noneIndex = 0;
             // One extra slot holds "None" and its index is returned. With 3 shapes the array is
             // [A, B, C, None] and the method returns 3.
             dynamicCustomShapes = new string[(customShapeCount + 1)];
@@ -1849,7 +1849,7 @@ namespace CrazyMinnow.SALSA
                     else
                     {
                         dynamicCustomShapes[i] = "None";
-                        ranInt = i;
+                        noneIndex = i;
                     }
                 }
                 else
@@ -1858,7 +1858,7 @@ namespace CrazyMinnow.SALSA
                     dynamicCustomShapes[0] = "None";
                 }
             }
-            return ranInt;
+            return noneIndex;
         }
         #endregion
     }
