@@ -590,9 +590,7 @@ namespace CrazyMinnow.SALSA
                     }
                 }
 
-                // The single & evaluates both sides. That is harmless here, because customShapes
-                // was already checked for null above.
-                if (randomCustomShapes & customShapes.Length > 0)
+                if (randomCustomShapes && customShapes.Length > 0)
                 {
                     // Restarting the timer when random shapes are switched back on prevents a
                     // burst of overdue picks for the time spent off.
@@ -650,9 +648,8 @@ namespace CrazyMinnow.SALSA
         {
             if (lookDirection.y > 0)    // look up
             {
-                // The expression reduces to 100 * |y|: y = 0.5 gives a lookUp target of 50, later
-                // capped by rangeOfMotion.
-                lookAmount.lookUp = Mathf.Abs(((100f - 0) * (lookDirection.y - 0) / (1 - 0)) + 0);
+                // y = 0.5 gives a lookUp target of 50, later capped by rangeOfMotion.
+                lookAmount.lookUp = Mathf.Abs(100f * lookDirection.y);
                 currentUpVal = SalsaUtility.Lerp3DEyeTracking(currentUpVal, lookAmount.lookUp, blendSpeed);
 
                 // The opposite shape is pulled down by blendSpeed per frame so the two never
@@ -662,7 +659,7 @@ namespace CrazyMinnow.SALSA
             }
             if (lookDirection.y < 0)    // look down
             {
-                lookAmount.lookDown = Mathf.Abs(((100f - 0) * (lookDirection.y - 0) / (1 - 0) + 0));
+                lookAmount.lookDown = Mathf.Abs(100f * lookDirection.y);
                 currentDownVal = SalsaUtility.Lerp3DEyeTracking(currentDownVal, lookAmount.lookDown, blendSpeed);
 
                 currentUpVal = currentUpVal - blendSpeed;
@@ -675,7 +672,7 @@ namespace CrazyMinnow.SALSA
             {
                 if (lookDirection.x < 0)    // look right
                 {
-                    lookAmount.lookRight = Mathf.Abs(((100f - 0) * (lookDirection.x - 0) / (1 - 0) + 0));
+                    lookAmount.lookRight = Mathf.Abs(100f * lookDirection.x);
                     currentRightVal = SalsaUtility.Lerp3DEyeTracking(currentRightVal, lookAmount.lookRight, blendSpeed);
 
                     currentLeftVal = currentLeftVal - blendSpeed;
@@ -683,7 +680,7 @@ namespace CrazyMinnow.SALSA
                 }
                 if (lookDirection.x > 0)    // look left
                 {
-                    lookAmount.lookLeft = Mathf.Abs(((100f - 0) * (lookDirection.x - 0) / (1 - 0) + 0));
+                    lookAmount.lookLeft = Mathf.Abs(100f * lookDirection.x);
                     currentLeftVal = SalsaUtility.Lerp3DEyeTracking(currentLeftVal, lookAmount.lookLeft, blendSpeed);
 
                     currentRightVal = currentRightVal - blendSpeed;
@@ -694,7 +691,7 @@ namespace CrazyMinnow.SALSA
             {
                 if (lookDirection.x < 0)    // look left
                 {
-                    lookAmount.lookLeft = Mathf.Abs(((100f - 0) * (lookDirection.x - 0) / (1 - 0) + 0));
+                    lookAmount.lookLeft = Mathf.Abs(100f * lookDirection.x);
                     currentLeftVal = SalsaUtility.Lerp3DEyeTracking(currentLeftVal, lookAmount.lookLeft, blendSpeed);
 
                     currentRightVal = currentRightVal - blendSpeed;
@@ -702,7 +699,7 @@ namespace CrazyMinnow.SALSA
                 }
                 if (lookDirection.x > 0)    // look right
                 {
-                    lookAmount.lookRight = Mathf.Abs(((100f - 0) * (lookDirection.x - 0) / (1 - 0) + 0));
+                    lookAmount.lookRight = Mathf.Abs(100f * lookDirection.x);
                     currentRightVal = SalsaUtility.Lerp3DEyeTracking(currentRightVal, lookAmount.lookRight, blendSpeed);
 
                     currentLeftVal = currentLeftVal - blendSpeed;
@@ -822,7 +819,7 @@ namespace CrazyMinnow.SALSA
                     if (broadcast && broadcastNeeded)
                     {
                         // Forward counts as reached only when all four weights are exactly zero.
-                        if (currentUpVal == 0.0 && currentRightVal == 0.0 && currentLeftVal == 0.0 & currentDownVal == 0.0)
+                        if (currentUpVal == 0.0 && currentRightVal == 0.0 && currentLeftVal == 0.0 && currentDownVal == 0.0)
                         {
                             randEyesStatus = new RandomEyesLookStatus();
                             randEyesStatus.instance = this;
