@@ -1,5 +1,4 @@
 using UnityEngine;
-using CrazyMinnow.SALSA;
 using System.Collections;
 
 namespace CrazyMinnow.SALSA
