@@ -604,11 +604,11 @@ namespace CrazyMinnow.SALSA
 		/// <returns>Float value as a proportion of the amount based on size comparison of eyes.</returns>
 		private float ProportionalMovement(float currentEyeScale, float largestEyeScale, float amount)
 		{
-			// The ratio of this eye's scale to the largest eye's scale scales the amount; the "*
-			// 100 / 100" cancels out. Example: scale 0.5 against 1.0 with amount 0.25 gives 0.125.
+			// The ratio of this eye's scale to the largest eye's scale scales the amount. Example:
+			// scale 0.5 against 1.0 with amount 0.25 gives 0.125.
 			// The largest scale must be nonzero, and a ratio above 1 would move this eye further
 			// than the largest.
-			return ((currentEyeScale / largestEyeScale) * 100 / 100) * amount;
+			return (currentEyeScale / largestEyeScale) * amount;
 		}
 
 		/// <summary>

@@ -1012,7 +1012,7 @@ namespace CrazyMinnow.SALSA
             yield return new WaitForSeconds(duration);
             // Choosing "None" when the duration ends returns the shapes to the random or override
             // cycle.
-            SetCustomShape((string)null);
+            SetCustomShape(null);
         }
 
         /// <internal>
@@ -1022,7 +1022,7 @@ namespace CrazyMinnow.SALSA
         {
             SetCustomShape(shapeIndex);
             yield return new WaitForSeconds(duration);
-            SetCustomShape((string)null);
+            SetCustomShape(null);
         }
         #endregion
 
